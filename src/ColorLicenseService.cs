@@ -13,7 +13,7 @@ namespace WeltaVik.ColorReplace
 {
     internal sealed class ColorLicenseService
     {
-        private const string BaseUrl = "https://license-server.example";
+        private static readonly string BaseUrl = Environment.GetEnvironmentVariable("COLORTOOL_LICENSE_URL") ?? "https://license-server.example";
         private const string ServerProductId = "colortool";
         private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
         private static readonly string StateFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WeltaVik", "ColorTool", "license.txt");
